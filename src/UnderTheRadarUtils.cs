@@ -395,7 +395,7 @@ internal class UnderTheRadarUtils : MonoBehaviour
         // prefab lookup and one cache entry.
         if (itemDrop == null) return;
 
-        ItemDrop prefabItemDrop;
+        ItemDrop? prefabItemDrop;
         var itemName = itemDrop.name;
         // When a name contains more than one of these words, the last matching check decides the
         // result.
@@ -406,7 +406,9 @@ internal class UnderTheRadarUtils : MonoBehaviour
         if (itemName.Contains("Turnip")) itemName = "Turnip";
 
         // The lookup uses the adjusted name, not the dropped object's own name.
-        prefabItemDrop = ObjectDB.instance.GetItemPrefab(itemName).GetComponent<ItemDrop>();
+        prefabItemDrop = ObjectDB.instance.GetItemPrefab(itemName)?.GetComponent<ItemDrop>();
+        // An item that the ObjectDB doesn't hold, or that has no ItemDrop, gets no pin.
+        if (prefabItemDrop == null) return;
         LoadPickIcons(udrDebug, itemName, prefabItemDrop);
         // No pin is added unless an icon is cached for the name.
         if (!pickIcons.ContainsKey(itemName)) return;
@@ -449,13 +451,13 @@ internal class UnderTheRadarUtils : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns the first Material-type drop whose shared m_name is a cached pickable key. Returns
+    /// Returns the first Material-type drop whose prefab name is a cached pickable key. Returns
     /// null if drops is empty or nothing qualifies.
     /// </summary>
     internal static ItemDrop GetDroppedItem(IEnumerable<ItemDrop> drops)
     {
         return drops.Where(drop => drop.m_itemData.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Material)
-           .FirstOrDefault(drop => pickIcons.ContainsKey(drop.m_itemData.m_shared.m_name));
+           .FirstOrDefault(drop => pickIcons.ContainsKey(drop.name));
     }
 
 }

@@ -154,6 +154,8 @@ public class JobTests : WorldTest
     public void J4_PickableIsPinnedUntilPicked()
     {
         var bush = Spawn<Pickable>("RaspberryBush_J4(Clone)", setUp: pickable => pickable.m_itemPrefab = Host.Items[0]);
+        // An item that the ObjectDB doesn't hold gets no pin.
+        Spawn<Pickable>("Pickable_Thistle_J4(Clone)", setUp: pickable => pickable.m_itemPrefab = Host.Item("Thistle"));
         var pin = Assert.Single(Pins());
         Assert.Equal(("Raspberry", "Raspberry"), (pin.m_name, pin.m_icon.name));
         bush.SetPicked(true);
