@@ -155,7 +155,7 @@ namespace WeldaVia.Under_The_Radar {
                 Array.Resize(ref Critters, 0);
             } 
             else {
-                Critters = Critters = _critters.Value
+                Critters = _critters.Value
                     .Split(new[] { ',' },StringSplitOptions.RemoveEmptyEntries)
                     .Select(s => s.Trim())        
                     .Distinct()
@@ -324,9 +324,7 @@ namespace WeldaVia.Under_The_Radar {
 
             // This is an exact, case-sensitive comparison, unlike the substring matching
             // elsewhere. The entry must read "YggdrasilRoot" after trimming.
-            if (Array.Find(Locations, element => {
-                        return element == "YggdrasilRoot";
-                    }) != null) {
+            if (Array.Find(Locations, element => element == "YggdrasilRoot") != null) {
                 UnderTheRadarUtils.AddItemPinLocation(PinText, udrDebug, Radius, IconSize, self.gameObject);
             }
         }
@@ -336,9 +334,7 @@ namespace WeldaVia.Under_The_Radar {
             if (!Enabled) return;
             if (Locations.Length == 0) return;
 
-            if (Array.Find(Locations, element => {
-                        return element == "SapCollector";
-                    }) != null) {
+            if (Array.Find(Locations, element => element == "SapCollector") != null) {
                 UnderTheRadarUtils.AddItemPinLocation(PinText, udrDebug, Radius, IconSize, self.gameObject);
             }
         }
@@ -350,10 +346,10 @@ namespace WeldaVia.Under_The_Radar {
             
             // Any Vegvisir inside a room is pinned whenever the Locations list is non-empty,
             // whatever names it holds.
-            var vv = self.GetComponentInChildren<Vegvisir>();
-            if (vv != null) {
-                UnityEngine.Debug.LogWarning("Room Vege found = " + vv.name);
-                UnderTheRadarUtils.AddItemPinLocation(PinText, udrDebug, Radius, IconSize, vv.gameObject);
+            var vegvisir = self.GetComponentInChildren<Vegvisir>();
+            if (vegvisir != null) {
+                UnityEngine.Debug.LogWarning("Room Vege found = " + vegvisir.name);
+                UnderTheRadarUtils.AddItemPinLocation(PinText, udrDebug, Radius, IconSize, vegvisir.gameObject);
             }
         }
 
@@ -376,17 +372,17 @@ namespace WeldaVia.Under_The_Radar {
             // Add the location itself
             UnderTheRadarUtils.AddItemPinLocation(PinText, udrDebug, Radius, IconSize, self.gameObject);
             
-            // Add the vergvisir in the location if there is one
-            var vv = self.GetComponentInChildren<Vegvisir>();
-            if (vv != null) {
+            // Add the Vegvisir in the location if there is one
+            var vegvisir = self.GetComponentInChildren<Vegvisir>();
+            if (vegvisir != null) {
                 // Make sure it isn't disabled in the config
                 foreach (var element in Locations) {
                     match = self.name.ToLower().Contains(element.ToLower());
                     if (match) break;
                 }
                 if (match) {
-                    UnityEngine.Debug.LogWarning("Location Vege found = " + vv.name);
-                    UnderTheRadarUtils.AddItemPinLocation(PinText, udrDebug, Radius, IconSize, vv.gameObject);
+                    UnityEngine.Debug.LogWarning("Location Vege found = " + vegvisir.name);
+                    UnderTheRadarUtils.AddItemPinLocation(PinText, udrDebug, Radius, IconSize, vegvisir.gameObject);
                 }
             }
         }
@@ -422,24 +418,13 @@ namespace WeldaVia.Under_The_Radar {
 
             if (!match) return;
             
-            // Both cases adds an ore pin
-            switch (PinText) {
-                case true: {
-                    UnderTheRadarUtils.AddItemPinOre(PinText, udrDebug, Radius, IconSize, self.gameObject);
-                    break;
-                }
-                case false: {
-                    UnderTheRadarUtils.AddItemPinOre(PinText, udrDebug, Radius, IconSize, self.gameObject);
-                    break;
-                }
-            }
+            UnderTheRadarUtils.AddItemPinOre(PinText, udrDebug, Radius, IconSize, self.gameObject);
         }
 
         private void DropOnDestroyedAwakeHook(On.DropOnDestroyed.orig_Awake orig, DropOnDestroyed self) {
             orig(self);
             if (!Enabled) return;
-            string myreturn = UnderTheRadarUtils.WildSearch(self.name, "Beehive");
-            if (myreturn != "Beehive") return;
+            if (UnderTheRadarUtils.WildSearch(self.name, "Beehive") != "Beehive") return;
             // Unity appends "(Clone)" to instantiated objects, so "Beehive(Clone)" becomes
             // "Beehive". This test is exact and case-sensitive against the Critters entries.
             if (!Critters.Contains(self.name.Replace("(Clone)", ""))) return;
@@ -465,16 +450,7 @@ namespace WeldaVia.Under_The_Radar {
             // ItemDrop is skipped as well, since the pickable pin needs one.
             if (!itemDrop || self.m_picked) return;
             
-            switch (PinText) {
-                case true: {
-                    UnderTheRadarUtils.AddItemPinPickables(PinText, udrDebug, Radius, IconSize, self.gameObject, itemDrop);
-                    break;
-                }
-                case false: {
-                    UnderTheRadarUtils.AddItemPinPickables(PinText, udrDebug, Radius, IconSize, self.gameObject, itemDrop);
-                    break;
-                }
-            }
+            UnderTheRadarUtils.AddItemPinPickables(PinText, udrDebug, Radius, IconSize, self.gameObject, itemDrop);
         }
 
 
