@@ -1,9 +1,6 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using WeldaVia.Under_The_Radar;
-using BepInEx;
 using UnityEngine;
 using System.Linq;
 
@@ -33,16 +30,15 @@ internal class UnderTheRadarUtils : MonoBehaviour
     /// Wild Searches for results in a textual string.
     public static string WildSearch(string lookin, string lookfor)
     {
-        Regex rx;
         // lookfor is a regular expression, not plain text, so any regex characters in a master
         // name change what it matches. Matching is case-insensitive and can hit anywhere in
         // lookin.
-        rx = new Regex(lookfor, RegexOptions.IgnoreCase);
+        var rx = new Regex(lookfor, RegexOptions.IgnoreCase);
         var match = rx.Match(lookin);
         // A pattern that matches only an empty string returns "", which callers read as no match.
         if (match.Success)
             return match.Value;
-            return "";
+        return "";
     }
 
     /// <summary>
@@ -111,19 +107,19 @@ internal class UnderTheRadarUtils : MonoBehaviour
 
             if (locItemPrefab != null)
             {
-                var locicon = locItemPrefab.GetComponent<ItemDrop>().m_itemData.m_shared.m_icons.FirstOrDefault();
-                if (locicon != null)
+                var locSprite = locItemPrefab.GetComponent<ItemDrop>().m_itemData.m_shared.m_icons.FirstOrDefault();
+                if (locSprite != null)
                 {
                     if (udrDebug)
                     {
                         // Padding lines up the log columns. Names longer than 15 characters are
                         // not cut.
                         var itemNameOutput = locName.PadRight(15);
-                        Debug.LogWarning($"MLL Locations List Name = {itemNameOutput} Icon Used = {locicon.name} ");
+                        Debug.LogWarning($"MLL Locations List Name = {itemNameOutput} Icon Used = {locSprite.name} ");
                     }
                     // The key is the configured location name, not the icon item name, because
                     // LoadLocIcons searches object names for these keys.
-                    masterLocIcons.Add(locName, locicon);
+                    masterLocIcons.Add(locName, locSprite);
                 }
             }
         }
@@ -242,9 +238,7 @@ internal class UnderTheRadarUtils : MonoBehaviour
         masterPickIcons.Clear();
         foreach (var pickableName in Pickables)
         {
-            var pickableIcon = pickableName;
-
-            var pickableItemPrefab = objectDB.GetItemPrefab(pickableIcon.GetStableHashCode());
+            var pickableItemPrefab = objectDB.GetItemPrefab(pickableName.GetStableHashCode());
 
             if (pickableItemPrefab == null) continue;
 
@@ -290,12 +284,12 @@ internal class UnderTheRadarUtils : MonoBehaviour
             {
                 var locationMatch = WildSearch(itemName, locationName);
                 // "Crypt" is also found inside "SunkenCrypt".
-                var cryptMatch = WildSearch(itemName, "SunkenCrypt");
+                var sunkenCryptMatch = WildSearch(itemName, "SunkenCrypt");
                 if (locationMatch != "")
                 {
                     // The Crypt key is skipped for such names, so a SunkenCrypt key can match them
                     // instead.
-                    if (locationName == "Crypt" && cryptMatch == "SunkenCrypt")
+                    if (locationName == "Crypt" && sunkenCryptMatch == "SunkenCrypt")
                     {
                     }
                     else
@@ -333,14 +327,12 @@ internal class UnderTheRadarUtils : MonoBehaviour
                         // A name containing "fish" is shown with its own item's icon. For example,
                         // "Fish3(Clone)" looks up the item "Fish3".
                         var prefabName = itemName.Replace("(Clone)",""); // remove (Clone)
-                        ItemDrop prefabItemDrop;
-                        
                         var fishPrefab = ObjectDB.instance.GetItemPrefab(prefabName);
                         // If that item is missing, nothing is cached and there is no fall back to
                         // the master "Fish" icon.
                         if(fishPrefab == null) return;
 
-                        prefabItemDrop = fishPrefab.GetComponent<ItemDrop>();
+                        var prefabItemDrop = fishPrefab.GetComponent<ItemDrop>();
                         if(prefabItemDrop == null) return;
                         if(udrDebug)
                         {
@@ -395,7 +387,6 @@ internal class UnderTheRadarUtils : MonoBehaviour
         // prefab lookup and one cache entry.
         if (itemDrop == null) return;
 
-        ItemDrop? prefabItemDrop;
         var itemName = itemDrop.name;
         // When a name contains more than one of these words, the last matching check decides the
         // result.
@@ -406,7 +397,7 @@ internal class UnderTheRadarUtils : MonoBehaviour
         if (itemName.Contains("Turnip")) itemName = "Turnip";
 
         // The lookup uses the adjusted name, not the dropped object's own name.
-        prefabItemDrop = ObjectDB.instance.GetItemPrefab(itemName)?.GetComponent<ItemDrop>();
+        var prefabItemDrop = ObjectDB.instance.GetItemPrefab(itemName)?.GetComponent<ItemDrop>();
         // An item that the ObjectDB doesn't hold, or that has no ItemDrop, gets no pin.
         if (prefabItemDrop == null) return;
         LoadPickIcons(udrDebug, itemName, prefabItemDrop);
