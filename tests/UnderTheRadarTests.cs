@@ -118,7 +118,7 @@ public abstract class WorldTest : IDisposable
 public class JobTests : WorldTest
 {
     [Fact]
-    public void J1_StartWritesEverySettingTakesTheUsersValuesAndLogsThem()
+    public void StartWritesEverySettingTakesTheUsersValuesAndLogsThem()
     {
         var config = File.ReadAllText(Host.ConfigFile);
         foreach (var key in new[] { "Enabled", "PinText", "udrDebug", "Radius", "IconSize", "1.1 Locations", "1.2 Locations",
@@ -130,7 +130,7 @@ public class JobTests : WorldTest
     }
 
     [Fact]
-    public void J2_ItemHashesMapEachNameToItsItemsIcon()
+    public void ItemHashesMapEachNameToItsItemsIcon()
     {
         UnderTheRadarPlugin._udrdebug.Value = true;
         var log = Host.Capture(Host.WakeObjectDB);
@@ -140,22 +140,22 @@ public class JobTests : WorldTest
     }
 
     [Fact]
-    public void J3_LocationsVegvisirsAndSpecialLocationsArePinned()
+    public void LocationsVegvisirsAndSpecialLocationsArePinned()
     {
-        Spawn<Location>("Crypt_J3(Clone)", setUp: crypt => Spawn<Vegvisir>("Vegvisir_GDKing", parent: crypt.transform));
-        Spawn<Room>("Room_J3", setUp: room => Spawn<Vegvisir>("Vegvisir_GDKing_Room", parent: room.transform));
-        Spawn<ResourceRoot>("YggdrasilRoot_J3");
-        Spawn<SapCollector>("SapCollector_J3");
-        Spawn<Destructible>("Spawner_J3");
+        Spawn<Location>("Crypt(Clone)", setUp: crypt => Spawn<Vegvisir>("Vegvisir_GDKing", parent: crypt.transform));
+        Spawn<Room>("Room", setUp: room => Spawn<Vegvisir>("Vegvisir_GDKing_Room", parent: room.transform));
+        Spawn<ResourceRoot>("YggdrasilRoot");
+        Spawn<SapCollector>("SapCollector");
+        Spawn<Destructible>("Spawner");
         Assert.Equal(new[] { "Acorn", "Sap", "StaminaUpgrade_Wraith", "SurtlingCore", "TrophyTheElder", "TrophyTheElder" }, Icons());
     }
 
     [Fact]
-    public void J4_PickableIsPinnedUntilPicked()
+    public void PickableIsPinnedUntilPicked()
     {
-        var bush = Spawn<Pickable>("RaspberryBush_J4(Clone)", setUp: pickable => pickable.m_itemPrefab = Host.Items[0]);
+        var bush = Spawn<Pickable>("RaspberryBush(Clone)", setUp: pickable => pickable.m_itemPrefab = Host.Items[0]);
         // An item that the ObjectDB doesn't hold gets no pin.
-        Spawn<Pickable>("Pickable_Thistle_J4(Clone)", setUp: pickable => pickable.m_itemPrefab = Host.Item("Thistle"));
+        Spawn<Pickable>("Pickable_Thistle(Clone)", setUp: pickable => pickable.m_itemPrefab = Host.Item("Thistle"));
         var pin = Assert.Single(Pins());
         Assert.Equal(("Raspberry", "Raspberry"), (pin.m_name, pin.m_icon.name));
         bush.SetPicked(true);
@@ -163,10 +163,10 @@ public class JobTests : WorldTest
     }
 
     [Fact]
-    public void J5_CrittersArePinnedAndAFishShowsItsOwnItem()
+    public void CrittersArePinnedAndAFishShowsItsOwnItem()
     {
-        Spawn<Character>("Boar_J5(Clone)");
-        Spawn<Leviathan>("Leviathan_J5(Clone)");
+        Spawn<Character>("Boar(Clone)");
+        Spawn<Leviathan>("Leviathan(Clone)");
         Spawn<Beehive>("Beehive(Clone)");
         Spawn<DropOnDestroyed>("Beehive");
         Spawn<Fish>("Fish3(Clone)");
@@ -174,18 +174,18 @@ public class JobTests : WorldTest
     }
 
     [Fact]
-    public void J6_OreIsPinned()
+    public void OreIsPinned()
     {
-        Spawn<Destructible>("MineRock_Copper_J6");
+        Spawn<Destructible>("MineRock_Copper");
         Assert.Equal(new[] { "CopperOre" }, Icons());
     }
 
     [Fact]
-    public void J7_PinShowsWithinRadiusFollowsItsObjectAndGoes()
+    public void PinShowsWithinRadiusFollowsItsObjectAndGoes()
     {
-        var boar = Spawn<Character>("Boar_J7(Clone)");
+        var boar = Spawn<Character>("Boar(Clone)");
         var pin = Assert.Single(Pins());
-        Assert.Equal(("Boar_J7(Clone)", "TrophyBoar", 32f), (pin.m_name, pin.m_icon.name, pin.m_iconSize));
+        Assert.Equal(("Boar(Clone)", "TrophyBoar", 32f), (pin.m_name, pin.m_icon.name, pin.m_iconSize));
         boar.transform.position = new Vector3(20, 0, 0);
         Assert.Equal(20, Assert.Single(Pins()).m_pos.x);
         MovePlayer(91);
@@ -197,11 +197,11 @@ public class JobTests : WorldTest
     }
 
     [Fact]
-    public void J8_ChangedSettingIsSavedAndApplied()
+    public void ChangedSettingIsSavedAndApplied()
     {
         UnderTheRadarPlugin._enablecritters.Value = false;
         Assert.Contains("3.1 Critters = False", File.ReadAllText(Host.ConfigFile));
-        Spawn<Character>("Boar_J8(Clone)");
+        Spawn<Character>("Boar(Clone)");
         Assert.Empty(Pins());
     }
 }
